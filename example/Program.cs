@@ -15,9 +15,9 @@ class Program
         }
         IntPtr buffer = Marshal.AllocHGlobal(4096);
 
-        Print("TextToSpeaker", PBEx.TextToSpeaker(Marshal.PtrToStringUni(text), Marshal.PtrToStringUni(voice), 0, 100, 0, buffer), buffer);
-        Print("TextToAudioFile", PBEx.TextToAudioFile(Marshal.PtrToStringUni(text), Marshal.PtrToStringUni(voice), 0, 100, args[2], buffer), buffer);
-        Print("SpeechRecognition", PBEx.SpeechRecognition(words, args.Length - 3, buffer), buffer);
+        Print("TextToSpeaker", PBEx.TextToSpeaker(Marshal.PtrToStringUni(text), Marshal.PtrToStringUni(voice), 0, 100, 0, buffer, 4096), buffer);
+        Print("TextToAudioFile", PBEx.TextToAudioFile(Marshal.PtrToStringUni(text), Marshal.PtrToStringUni(voice), 0, 100, args[2], buffer, 4096), buffer);
+        Print("SpeechRecognition", PBEx.SpeechRecognition(words, args.Length - 3, buffer, 4096), buffer);
         if (PBEx.WaitSpeechRecognition(buffer) == 1)
         {
             Console.WriteLine("WaitSpeechRecognition: recognized \"" + Marshal.PtrToStringUni(buffer) + "\"");

@@ -14,12 +14,12 @@ class PBEx
     /**************************************************
      * TextToSpeaker
      * [Text] [Voice] [Speed] [Volume]
-     * [ErrorOutput]
+     * [ErrorOutput] [ErrorOutputSize]
      * [Asynchronous]
      * [return] 0, or the byte length of the error message
     **************************************************/
     public static Int32 TextToSpeaker([MarshalAs(UnmanagedType.LPWStr)]String Text, [MarshalAs(UnmanagedType.LPWStr)]String Voice, Int32 Speed, Int32 Volume, Int32 Asynchronous,
-                                        IntPtr ErrorOutput)
+                                        IntPtr ErrorOutput, Int32 ErrorOutputSize)
     {
         try
         {
@@ -39,21 +39,25 @@ class PBEx
             if (Asynchronous == 0)
             {
                 speech.Speak(Text);
+                speech.Dispose();
             }
             else
             {
-                // Returns before speaking finishes.
+                // Returns before speaking finishes; the synthesizer is released when it does.
+                speech.SpeakCompleted += (sender, e) => speech.Dispose();
                 speech.SpeakAsync(Text);
             }
             return 0;
         }
         catch (Exception error)
         {
-            // UTF-16 with a terminating null; a 10-character message gives 22 bytes, and
-            // ErrorOutput must hold at least that many.
+            // UTF-16 with a terminating null; a 10-character message gives 22 bytes. At most
+            // ErrorOutputSize bytes are written: a longer message is cut short, still ending in a null.
             byte[] bt = Encoding.Unicode.GetBytes(error.Message + "\0");
+            Int32 length = Math.Min(bt.Length, ErrorOutputSize / 2 * 2);
 
-            Marshal.Copy(bt, 0, ErrorOutput, bt.Length);
+            Marshal.Copy(bt, 0, ErrorOutput, length);
+            if (length > 0) Marshal.WriteInt16(ErrorOutput, length - 2, 0);
 
             // A non-zero return tells the caller an error message was written.
             return bt.Length;
@@ -63,15 +67,15 @@ class PBEx
     /**************************************************
      * TextToAudioFile
      * [Text] [Voice] [Speed] [Volume]
-     * [SaveFilePath] [ErrorOutput]
+     * [SaveFilePath] [ErrorOutput] [ErrorOutputSize]
      * [return] 0, or the byte length of the error message
     **************************************************/
     public static Int32 TextToAudioFile([MarshalAs(UnmanagedType.LPWStr)]String Text, [MarshalAs(UnmanagedType.LPWStr)]String Voice, Int32 Speed, Int32 Volume, 
-                                          [MarshalAs(UnmanagedType.LPWStr)]String SaveFilePath, IntPtr ErrorOutput)
+                                          [MarshalAs(UnmanagedType.LPWStr)]String SaveFilePath, IntPtr ErrorOutput, Int32 ErrorOutputSize)
     {
         try
         {
-            SpeechSynthesizer speech = new SpeechSynthesizer();
+            using SpeechSynthesizer speech = new SpeechSynthesizer();
             speech.SetOutputToDefaultAudioDevice();
 
             speech.Rate = Speed;
@@ -95,8 +99,10 @@ class PBEx
         catch (Exception error)
         {
             byte[] bt = Encoding.Unicode.GetBytes(error.Message + "\0");
+            Int32 length = Math.Min(bt.Length, ErrorOutputSize / 2 * 2);
 
-            Marshal.Copy(bt, 0, ErrorOutput, bt.Length);
+            Marshal.Copy(bt, 0, ErrorOutput, length);
+            if (length > 0) Marshal.WriteInt16(ErrorOutput, length - 2, 0);
 
             return bt.Length;
         }
@@ -105,10 +111,10 @@ class PBEx
     /**************************************************
      * SpeechRecognition
      * [WordArray] [WordArraySize]
-     * [ErrorOutput]
+     * [ErrorOutput] [ErrorOutputSize]
      * [return] 0, or the byte length of the error message
     **************************************************/
-    public static Int32 SpeechRecognition(IntPtr WordArray, Int32 WordArraySize, IntPtr ErrorOutput)
+    public static Int32 SpeechRecognition(IntPtr WordArray, Int32 WordArraySize, IntPtr ErrorOutput, Int32 ErrorOutputSize)
     {
         try
         {
@@ -161,8 +167,10 @@ class PBEx
         catch (Exception error)
         {
             byte[] bt = Encoding.Unicode.GetBytes(error.Message + "\0");
+            Int32 length = Math.Min(bt.Length, ErrorOutputSize / 2 * 2);
 
-            Marshal.Copy(bt, 0, ErrorOutput, bt.Length);
+            Marshal.Copy(bt, 0, ErrorOutput, length);
+            if (length > 0) Marshal.WriteInt16(ErrorOutput, length - 2, 0);
 
             return bt.Length;
         }

@@ -12,7 +12,7 @@ public class PBExTests
     {
         File.Delete("speaker.wav");
 
-        Assert.Equal(0, PBEx.TextToSpeaker("Hello", "", 0, 100, 0, IntPtr.Zero));
+        Assert.Equal(0, PBEx.TextToSpeaker("Hello", "", 0, 100, 0, IntPtr.Zero, 0));
 
         Assert.Contains(File.ReadAllBytes("speaker.wav").Skip(44), b => b != 0);
     }
@@ -22,19 +22,24 @@ public class PBExTests
     {
         IntPtr buffer = Marshal.AllocHGlobal(4096);
 
-        Int32 length = PBEx.TextToSpeaker("Hello", "no such voice", 0, 100, 0, buffer);
+        Int32 length = PBEx.TextToSpeaker("Hello", "no such voice", 0, 100, 0, buffer, 4096);
 
         String message = Marshal.PtrToStringUni(buffer);
         Assert.Contains("voice does not exist", message);
         Assert.Equal(Encoding.Unicode.GetByteCount(message + "\0"), length);
+
+        // A longer message is cut to ErrorOutputSize bytes, and nothing past them is written.
+        Assert.Equal(length, PBEx.TextToAudioFile("Hello", "no such voice", 0, 100, "cut.wav", buffer, 8));
+        Assert.Equal(message.Substring(0, 3), Marshal.PtrToStringUni(buffer));
+        Assert.Equal(message.Substring(4), Marshal.PtrToStringUni(buffer + 8));
         Marshal.FreeHGlobal(buffer);
     }
 
     [Fact]
     public void TextToAudioFileWritesAWaveThatSpeedShortens()
     {
-        Assert.Equal(0, PBEx.TextToAudioFile("Hello there", "", 0, 100, "normal.wav", IntPtr.Zero));
-        Assert.Equal(0, PBEx.TextToAudioFile("Hello there", "", 10, 100, "fast.wav", IntPtr.Zero));
+        Assert.Equal(0, PBEx.TextToAudioFile("Hello there", "", 0, 100, "normal.wav", IntPtr.Zero, 0));
+        Assert.Equal(0, PBEx.TextToAudioFile("Hello there", "", 10, 100, "fast.wav", IntPtr.Zero, 0));
 
         Assert.Equal("RIFF", Encoding.ASCII.GetString(File.ReadAllBytes("normal.wav"), 0, 4));
         Assert.True(new FileInfo("fast.wav").Length < new FileInfo("normal.wav").Length);
@@ -49,7 +54,7 @@ public class PBExTests
         IntPtr buffer = Marshal.AllocHGlobal(4096);
         Console.SetIn(new StringReader("no\nyes\n"));
 
-        Assert.Equal(0, PBEx.SpeechRecognition(wordArray, 3, buffer));
+        Assert.Equal(0, PBEx.SpeechRecognition(wordArray, 3, buffer, 4096));
         Assert.Equal(1, PBEx.WaitSpeechRecognition(buffer));
 
         Assert.Equal("yes", Marshal.PtrToStringUni(buffer));

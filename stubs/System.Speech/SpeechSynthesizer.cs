@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 
 namespace System.Speech.Synthesis
 {
-    public class SpeechSynthesizer
+    public class SpeechSynthesizer : IDisposable
     {
         private String voice = "";
 
@@ -17,6 +17,8 @@ namespace System.Speech.Synthesis
         public Int32 Rate { get; set; }
 
         public Int32 Volume { get; set; } = 100;
+
+        public event EventHandler SpeakCompleted;
 
         public void SelectVoice(String name)
         {
@@ -67,7 +69,16 @@ namespace System.Speech.Synthesis
 
         public void SpeakAsync(String textToSpeak)
         {
-            Task.Run(() => Speak(textToSpeak));
+            Task.Run(() =>
+            {
+                Speak(textToSpeak);
+                SpeakCompleted?.Invoke(this, EventArgs.Empty);
+            });
+        }
+
+        public void Dispose()
+        {
+            output = null;
         }
 
         // Runs a program apart from this process's standard input and throws with its error text when it fails.
