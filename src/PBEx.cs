@@ -14,8 +14,8 @@ class PBEx
     /**************************************************
      * TextToSpeaker
      * [Text] [Voice] [Speed] [Volume]
-     * [ErrorOutput] [ErrorOutputSize]
      * [Asynchronous]
+     * [ErrorOutput] [ErrorOutputSize]
      * [return] 0, or the byte length of the error message
     **************************************************/
     public static Int32 TextToSpeaker([MarshalAs(UnmanagedType.LPWStr)]String Text, [MarshalAs(UnmanagedType.LPWStr)]String Voice, Int32 Speed, Int32 Volume, Int32 Asynchronous,
