@@ -122,7 +122,6 @@ class PBEx
             SpeechRecognizer speechRecognizer = new SpeechRecognizer();
             Choices choices = new Choices();
 
-            String buffer = "";
             IntPtr strPtr;
 
             for (Int32 i = 0; i < WordArraySize; i++)
@@ -134,9 +133,7 @@ class PBEx
                 // shorter than WordArraySize.
                 if (strPtr == IntPtr.Zero) break;
 
-                buffer = Marshal.PtrToStringUni(strPtr);
-
-                choices.Add(new String[] {buffer});
+                choices.Add(Marshal.PtrToStringUni(strPtr));
 
                 // Steps by IntPtr.Size, 4 or 8 bytes, so the caller's pointer width must match
                 // this process.
